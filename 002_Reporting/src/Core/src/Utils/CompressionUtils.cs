@@ -15,8 +15,9 @@ namespace Lanvevo.AntiMalware.Core.Utils
                     gzip.Write(data, 0, data.Length);
                 }
 
-                Logger.Debug("{0} compressed from {1} to {2} bytes.", name, data.Length, output.Length);
-                return output.ToArray();
+                var compressed = output.ToArray();
+                Logger.Debug("{0} compressed from {1} to {2} bytes.", name, data.Length, compressed.Length);
+                return compressed;
             }
         }
     }
