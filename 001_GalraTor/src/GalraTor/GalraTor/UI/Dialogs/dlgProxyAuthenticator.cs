@@ -36,10 +36,6 @@ namespace Lanvevo.AntiMalware.UI.Dialogs
             this.BackColor = UIConstants.Dialog.DEFAULT_INFO_COLOR;
             StartPosition = FormStartPosition.CenterScreen;
 
-            // ShowDialog ends with OK when this button is clicked, unless btnOK_Click sets
-            // DialogResult back to None.
-            this.btnOK.DialogResult = DialogResult.OK;
-
             // Enter triggers OK and its empty-field check. Escape triggers Cancel.
             AcceptButton = btnOK;
             CancelButton = btnCancel;
@@ -62,8 +58,8 @@ namespace Lanvevo.AntiMalware.UI.Dialogs
                 this.lblWarning.Text = this.translator.Translate("Username or password cannot be empty.");
                 this.lblWarning.Font = new Font(this.lblWarning.Font, FontStyle.Bold);
                 this.lblWarning.ForeColor = Color.White;
-                // None cancels the OK result set on the button, so the modal dialog stays open for
-                // another try.
+                // No result, so the modal dialog stays open for another try. The OK result is set
+                // only below, as Mono closes a modal form as soon as its result is set.
                 DialogResult = DialogResult.None;
             }
            else
@@ -72,6 +68,7 @@ namespace Lanvevo.AntiMalware.UI.Dialogs
                 AppSettings.Proxy.UserName = txtProxyUsername.Text;
                 AppSettings.Proxy.Password = txtProxyPassword.Text;
                 AppSettings.Save();
+                DialogResult = DialogResult.OK;
             }
         }
 
