@@ -93,6 +93,9 @@ namespace Lanvevo.AntiMalware.Core.Http
             }
         }
 
+        /// <summary>
+        /// Nothing to release: each request has a client of its own.
+        /// </summary>
         public void Dispose()
         {
         }
