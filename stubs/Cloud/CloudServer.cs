@@ -25,6 +25,9 @@ namespace Cloud
         // The salt the client adds to the plain EDB before its CRC-32.
         private const string CRC_SALT = "CRC_SALT_PLACEHOLDER";
 
+        // Maps each byte to one char and back, so a form body can be split as text and its parts kept as bytes.
+        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
+
         private readonly TcpListener listener;
         private readonly string folder;
         private readonly string proxyAuthorization;
@@ -168,7 +171,7 @@ namespace Cloud
         private int SaveForm(string contentType, byte[] body, string md5)
         {
             var boundary = Encoding.ASCII.GetBytes("\r\n--" + contentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1].Trim('"'));
-            var text = Encoding.GetEncoding("ISO-8859-1").GetString(new byte[] { 13, 10 }.Concat(body).ToArray());
+            var text = Latin1.GetString(new byte[] { 13, 10 }.Concat(body).ToArray());
             var parts = text.Split(new[] { Encoding.ASCII.GetString(boundary) }, StringSplitOptions.None).Skip(1)
                 .Where(part => !part.StartsWith("--")).ToList();
             var saved = new List<KeyValuePair<string, byte[]>>();
@@ -177,7 +180,7 @@ namespace Cloud
                 var headEnd = part.IndexOf("\r\n\r\n");
                 var disposition = part.Substring(0, headEnd).Split(new[] { "\r\n" }, StringSplitOptions.None).First(h => h.StartsWith("Content-Disposition", StringComparison.OrdinalIgnoreCase));
                 var name = disposition.Split(';').Select(p => p.Trim()).First(p => p.StartsWith("name=")).Substring(5).Trim('"');
-                saved.Add(new KeyValuePair<string, byte[]>(name, Encoding.GetEncoding("ISO-8859-1").GetBytes(part.Substring(headEnd + 4))));
+                saved.Add(new KeyValuePair<string, byte[]>(name, Latin1.GetBytes(part.Substring(headEnd + 4))));
             }
 
             using (var hash = MD5.Create())
