@@ -37,7 +37,7 @@ namespace Lanvevo.AntiMalware.Shared.Utils
         /// </summary>
         public static FileStream CreateFile(string path)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             return new FileStream(path, FileMode.Create, FileAccess.Write);
         }
 
