@@ -326,7 +326,7 @@ namespace Lanvevo.AntiMalware.UI.Dialogs
             this.lnkLabel.Font = new Font("Tahoma", 9F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
             this.lnkLabel.LinkColor = Color.White;
             this.lnkLabel.Location = new Point(70, 80);
-            this.lnkLabel.MaximumSize = new Size(435, 13);
+            this.lnkLabel.MaximumSize = new Size(435, 0);
             this.lnkLabel.Name = "lnkLabel";
             this.lnkLabel.Size = new Size(57, 13);
             this.lnkLabel.TabIndex = 11;
