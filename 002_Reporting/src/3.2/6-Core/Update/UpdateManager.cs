@@ -45,20 +45,6 @@ namespace Lanvevo.AntiMalware.Core.Update
                 return;
             }
 
-            var configPath = GetUpdateConfigFilePath();
-
-            if (!DeleteUpdateConfigIfExists(configPath))
-            {
-                Logger.Error("Cannot delete update config file to save fresh one. LatestVersion: {0}, Force: {1}", latestUpdateInfo.LatestVersion, latestUpdateInfo.ForceUpdate);
-                return;
-            }
-
-            if (!SaveUpdateConfig(configPath, latestUpdateInfo))
-            {
-                Logger.Error("Cannot save fresh update config file. LatestVersion: {0}, Force: {1}", latestUpdateInfo.LatestVersion, latestUpdateInfo.ForceUpdate);
-                return;
-            }
-
             var setupPath = GetSetupFilePath(latestUpdateInfo.LatestVersion);
 
             if (IsAlreadyExists(setupPath))
@@ -69,6 +55,20 @@ namespace Lanvevo.AntiMalware.Core.Update
                 {
                     Logger.Error(new ArgumentException("Setup file MD5 is missing or corrupted!"), "Update could not be verifed!");
                     OnUpdateFailed(new UpdateFailedEventArgs { IsVerificationError = true, LatestUpdateInfo = latestUpdateInfo });
+                    return;
+                }
+
+                var configPath = GetUpdateConfigFilePath();
+
+                if (!DeleteUpdateConfigIfExists(configPath))
+                {
+                    Logger.Error("Cannot delete update config file to save fresh one. LatestVersion: {0}, Force: {1}", latestUpdateInfo.LatestVersion, latestUpdateInfo.ForceUpdate);
+                    return;
+                }
+
+                if (!SaveUpdateConfig(configPath, latestUpdateInfo))
+                {
+                    Logger.Error("Cannot save fresh update config file. LatestVersion: {0}, Force: {1}", latestUpdateInfo.LatestVersion, latestUpdateInfo.ForceUpdate);
                     return;
                 }
 
@@ -384,7 +384,7 @@ namespace Lanvevo.AntiMalware.Core.Update
         }
 
         /// <summary>
-        /// Verify update file via MD5
+        /// Verify update file via MD5; a file that does not match is deleted, so that it is downloaded again
         /// </summary>
         /// <param name="setupFullPath">Full path of the file including file name with extension</param>
         /// <param name="actualMD5">Expected MD5 of the setup file</param>
@@ -398,6 +398,11 @@ namespace Lanvevo.AntiMalware.Core.Update
                 var computedMD5 = MD5Utils.ComputeMD5(File.ReadAllBytes(setupFullPath));
 
                 Logger.Info("MD5 computed. ComputedMD5: {0} - ActualMD5: {1}", computedMD5, actualMD5);
+
+                if (computedMD5 != actualMD5)
+                {
+                    File.Delete(setupFullPath);
+                }
 
                 return computedMD5 == actualMD5;
             }
