@@ -83,7 +83,7 @@ namespace Lanvevo.AntiMalware.Core.Database
                 {
                     force = true;
                     shouldDownload = true;
-                    downloadReason = DBUpdateReason.CloudForce;
+                    downloadReason = existsAndValid ? DBUpdateReason.CloudForce : downloadReason;
                     Logger.Info("Cloud response force download. We will try force download");
                 }
                 else if (edbConfig.RecordCount < latestEDBDetail.RecordCount)
@@ -189,7 +189,6 @@ namespace Lanvevo.AntiMalware.Core.Database
                     }
 
                     latestEDBDetail = JsonConvert.DeserializeObject<EDBVersionResult>(response.StringResponseAsUTF8);
-                    latestEDBDetail.ForceDownload = true;
 
                     return true;
                 }
