@@ -59,12 +59,17 @@ namespace Lanvevo.AntiMalware.Core.Reporting
 
             // Throws NullReferenceException if no detection has this Id.
             var updatedObject = DetectionObjects.FirstOrDefault(d => d.Id == detectionId);
+            var wasExcluded = updatedObject.Action == "Exclude";
             updatedObject.Action = action;
-            // Only the exact, case-sensitive string "Exclude" counts toward ExcludedObjects;
-            // repeating the call for the same detection counts it again.
-            if (action == "Exclude")
+            // Only the exact, case-sensitive string "Exclude" counts toward ExcludedObjects, once a
+            // detection; changing it from "Exclude" to another action takes it off again.
+            if (action == "Exclude" && !wasExcluded)
             {
                 this.ScanInfo.ExcludedObjects++;
+            }
+            else if (action != "Exclude" && wasExcluded)
+            {
+                this.ScanInfo.ExcludedObjects--;
             }
         }
 

@@ -108,8 +108,7 @@ namespace Lanvevo.AntiMalware.Core.Reporting
         }
 
         /// <summary>
-        /// Reads every file in the directory as a report. Any unreadable file ends the loop, so the
-        /// rows after it are dropped and only the ones read so far are returned.
+        /// Reads every file in the directory as a report. An unreadable file is logged and skipped.
         /// </summary>
         public List<ScanReportRow> GetScanReports()
         {
@@ -123,21 +122,28 @@ namespace Lanvevo.AntiMalware.Core.Reporting
 
                 foreach (string file in fileList)
                 {
-                    using (StreamReader sr = new StreamReader(file))
+                    try
                     {
                         // Remembered so the error log names the file that failed.
                         filePath = file;
-                        var serializer = new JsonSerializer();
-                        var scanReport = (ScanReport)serializer.Deserialize(sr, typeof(ScanReport));
-
-                        var scanReportRow = new ScanReportRow
+                        using (StreamReader sr = new StreamReader(file))
                         {
-                            Id = scanReport.Id,
-                            DateTime = scanReport.ReportDate.ToString(),
-                            Type = GetScanTypeString(scanReport.ScanInfo.ScanType),
-                            Result = GetScanResultString(scanReport.DetectionObjects.Count)
-                        };
-                        scanReports.Add(scanReportRow);
+                            var serializer = new JsonSerializer();
+                            var scanReport = (ScanReport)serializer.Deserialize(sr, typeof(ScanReport));
+
+                            var scanReportRow = new ScanReportRow
+                            {
+                                Id = scanReport.Id,
+                                DateTime = scanReport.ReportDate.ToString(),
+                                Type = GetScanTypeString(scanReport.ScanInfo.ScanType),
+                                Result = GetScanResultString(scanReport.DetectionObjects.Count)
+                            };
+                            scanReports.Add(scanReportRow);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(ex, "An error occured while reading scan report. Path: {0}", filePath);
                     }
                 }
             }
@@ -243,7 +249,7 @@ namespace Lanvevo.AntiMalware.Core.Reporting
 
         /// <summary>
         /// ScanCount is every file in the directory, set before parsing, so it still counts files
-        /// that fail to parse.
+        /// that fail to parse; those add nothing to the other counts.
         /// </summary>
         public ScanStats GenerateScanStats()
         {
@@ -258,16 +264,23 @@ namespace Lanvevo.AntiMalware.Core.Reporting
 
                 foreach (string file in fileList)
                 {
-                    using (StreamReader sr = new StreamReader(file))
+                    try
                     {
-                        var serializer = new JsonSerializer();
-                        var scanReport = (ScanReport)serializer.Deserialize(sr, typeof(ScanReport));
+                        using (StreamReader sr = new StreamReader(file))
+                        {
+                            var serializer = new JsonSerializer();
+                            var scanReport = (ScanReport)serializer.Deserialize(sr, typeof(ScanReport));
 
-                        // Clean count is scanned minus detected, e.g. 120 scanned and 3 detected
-                        // adds 117. The unsigned subtraction wraps if detected exceeds scanned,
-                        // and the int cast then yields a wrong value.
-                        scanStats.DetectionCount += (int)scanReport.ScanInfo.DetectedObjects;
-                        scanStats.CleanCount += (int)(scanReport.ScanInfo.ScannedObjects - scanReport.ScanInfo.DetectedObjects);
+                            // Clean count is scanned minus detected, e.g. 120 scanned and 3 detected
+                            // adds 117. The unsigned subtraction wraps if detected exceeds scanned,
+                            // and the int cast then yields a wrong value.
+                            scanStats.DetectionCount += (int)scanReport.ScanInfo.DetectedObjects;
+                            scanStats.CleanCount += (int)(scanReport.ScanInfo.ScannedObjects - scanReport.ScanInfo.DetectedObjects);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Warn(ex, "Failed to add scan report to scan stats. Path: {0}", file);
                     }
                 }
             }
