@@ -149,7 +149,7 @@ namespace Lanvevo.AntiMalware.Core.Database
                 if (sdkResult == 0)
                 {
                     Logger.Info("SDK updated EDB successfully!");
-                    var newConfig = new EDBConfig(computedCRC, (uint)latestEDBDetail.RecordCount, 1, edbConfigPath);
+                    var newConfig = new EDBConfig(computedCRC, (uint)latestEDBDetail.RecordCount, DB_VERSION, edbConfigPath);
                     newConfig.SaveToDisk();
 
                     File.WriteAllBytes(edbPath, edb);
@@ -165,13 +165,13 @@ namespace Lanvevo.AntiMalware.Core.Database
             }
         }
 
-        private bool GetCloudEDBInfo(string baseURL, uint dbVersion, uint recourdCount, out EDBVersionResult latestEDBDetail)
+        private bool GetCloudEDBInfo(string baseURL, uint dbVersion, uint recordCount, out EDBVersionResult latestEDBDetail)
         {
             latestEDBDetail = null;
             try
             {
                 var uri = URLBuilder.BuildCloudURL(baseURL, null);
-                uri += string.Format("/{0}/{1}", dbVersion, recourdCount);
+                uri += string.Format("/{0}/{1}", dbVersion, recordCount);
 
                 using (var connector = new CloudConnector())
                 {
@@ -384,8 +384,8 @@ namespace Lanvevo.AntiMalware.Core.Database
                 {
                     using (var fs = Helper.CreateFile(_edbConfigPath))
                     {
-                        var confgJSON = JsonConvert.SerializeObject(this);
-                        var cfgFileAsBytes = Encoding.UTF8.GetBytes(confgJSON);
+                        var configJSON = JsonConvert.SerializeObject(this);
+                        var cfgFileAsBytes = Encoding.UTF8.GetBytes(configJSON);
                         fs.Write(cfgFileAsBytes, 0, cfgFileAsBytes.Length);
 
                         return true;
