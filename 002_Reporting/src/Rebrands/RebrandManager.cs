@@ -22,14 +22,14 @@ namespace Lanvevo.AntiMalware.Core.Rebrands
 
         static RebrandManager()
         {
-            resourceManager = CreateResourceAssemblyByPartnerId(AppSettings.Global.PartnerId);
+            resourceManager = CreateResourceManagerByPartnerId(AppSettings.Global.PartnerId);
             // Falls back to partner 2's resources when the configured partner has no resource set
             // or no brand entry.
             if (!resourceManager.TryGetObject("brand", out var obj) || obj == null)
             {
                 // Partner 2 is the fallback; it must always embed "brand", or the cast below
                 // throws and the type initialiser fails for the whole process.
-                resourceManager = CreateResourceAssemblyByPartnerId(2);
+                resourceManager = CreateResourceManagerByPartnerId(2);
             }
 
             // The brand resource is stored as UTF-8 JSON bytes describing PartnerInfo.
@@ -37,7 +37,7 @@ namespace Lanvevo.AntiMalware.Core.Rebrands
             partnerInfo = JsonConvert.DeserializeObject<PartnerInfo>(brand);
         }
 
-        private static ResourceManager CreateResourceAssemblyByPartnerId(int partnerId)
+        private static ResourceManager CreateResourceManagerByPartnerId(int partnerId)
         {
             // The base name must match the resource namespace of each partner folder, e.g.
             // Partner215 gives "...Rebrands.Partner215.Resource".
@@ -49,13 +49,13 @@ namespace Lanvevo.AntiMalware.Core.Rebrands
         /// Returns false only when the resource set itself is missing. A missing key in an existing
         /// set gives true with a null object, which is why the caller also checks for null.
         /// </summary>
-        private static bool TryGetObject(this ResourceManager resourceManager, string brand, out object resourceObj)
+        private static bool TryGetObject(this ResourceManager resourceManager, string name, out object resourceObj)
         {
             resourceObj = null;
 
             try
             {
-                resourceObj = resourceManager.GetObject(brand);
+                resourceObj = resourceManager.GetObject(name);
                 return true;
             }
             catch (MissingManifestResourceException)
