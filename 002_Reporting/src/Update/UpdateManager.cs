@@ -141,10 +141,7 @@ namespace Lanvevo.AntiMalware.Core.Update
             {
                 Logger.Warn("Update scheduled task could not be run. Trying to run ourself as administrator to update.");
 
-                var exitCode = UPDATE_FAILED_CODE;
-                var processOutput = string.Empty;
-
-                var status = Helper.RunProcess(GetSetupFilePath(updateInfo.LatestVersion), updateInfo.SetupParameters, out exitCode, out processOutput);
+                var status = Helper.RunProcess(GetSetupFilePath(updateInfo.LatestVersion), updateInfo.SetupParameters, out var exitCode, out var processOutput);
 
                 Logger.Info("Update has been run by user. Result: {0}, ExitCode: {1}, Output: {2}", status, exitCode, processOutput);
 
